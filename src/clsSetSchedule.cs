@@ -117,8 +117,8 @@ namespace SmartShareSetSchedule
 			else { return (false); }
 		}
 		/// <summary>
-		/// True whenever the redirected output file exists; cmd creates it even when the query
-		/// fails.
+		/// True when the query wrote the task into the redirected output file; cmd creates the file
+		/// even when the query fails, and leaves it empty.
 		/// </summary>
 		public Boolean GetSchedule()
 		{
@@ -136,12 +136,12 @@ namespace SmartShareSetSchedule
 
 				Process _Process = new Process();
 				_Process.StartInfo.FileName = Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\cmd.exe";
-				_Process.StartInfo.Arguments = "/c schtasks /Query /TN GaldaRex /XML >\"" + Application.StartupPath + "\\SmartShare_Schedule_Get.xml\"";
+				_Process.StartInfo.Arguments = "/c schtasks /Query /TN SmartShare /XML >\"" + Application.StartupPath + "\\SmartShare_Schedule_Get.xml\"";
 				_Process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				_Process.Start();
 				_Process.WaitForExit();
 
-				if (File.Exists(Application.StartupPath + "\\SmartShare_Schedule_Get.xml"))
+				if (File.Exists(Application.StartupPath + "\\SmartShare_Schedule_Get.xml") && new FileInfo(Application.StartupPath + "\\SmartShare_Schedule_Get.xml").Length > 0)
 				{
 					bResult = true;
 				}
