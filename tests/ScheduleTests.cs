@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using SmartShareSetSchedule;
 using Xunit;
 
 namespace SmartShareSetSchedule.Tests
