@@ -99,6 +99,7 @@ namespace SmartShareSetSchedule
 						_Process.WaitForExit();
 					}
 					catch (Exception) { }
+					_Process.Dispose();
 
 
 
